@@ -1,0 +1,27 @@
+using System;
+using System.Windows;
+
+namespace Dictation
+{
+    public partial class App : Application
+    {
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            try
+            {
+                Whisper.Startup.onStartup(e);
+                // Exits with code 1 before base.OnStartup, so a second copy never opens its main
+                // window.
+                bool ok = SingleInstanceCheck.ensureSingleInstance(); if (!ok)
+                {
+                    Environment.Exit(1);
+                }
+                base.OnStartup(e);
+            }
+            catch (Exception x)
+            {
+                Whisper.Startup.handleException(x);
+            }
+        }
+    }
+}

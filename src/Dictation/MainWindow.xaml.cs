@@ -10,6 +10,7 @@ using System.Windows.Threading;
 using System.Windows.Automation;
 using System.Windows.Media.Animation;
 using Whisper.Views;
+using EngineCommon;
 using Dictation.Views;
 
 namespace Dictation

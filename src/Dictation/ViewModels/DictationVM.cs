@@ -38,7 +38,7 @@ namespace Dictation.ViewModels
 		readonly iDictationVM dictation;
 		readonly Task task;
 
-		internal CaptureVM( Dispatcher dispatcher, TextOutput textOutput, iWhisperTranscribe transcribe, CaptureOptions options, DictationBaseVM dictation )
+		internal CaptureVM( Dispatcher dispatcher, TextOutput textOutput, iWhisperTranscribe transcribe, CaptureOptions options, iDictationVM dictation )
 			: base( dispatcher )
 		{
 			this.textOutput = textOutput;

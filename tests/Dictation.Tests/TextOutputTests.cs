@@ -7,12 +7,13 @@ using P = UIAutomationClient.UIA_PropertyIds;
 namespace Dictation.Tests
 {
     /// <summary>Uses the stand-in desktop's focus, which is static: xunit runs one class's tests one at a time.</summary>
+    [Collection("UI Automation desktop")]
     public class TextOutputTests
     {
         public TextOutputTests() => ComRelease.apply();
 
         /// <summary>A focused edit control of this (non-browser) process, without a window handle of its own.</summary>
-        static CUIAutomationElement edit(string text) => new CUIAutomationElement { value = text }
+        internal static CUIAutomationElement edit(string text) => new CUIAutomationElement { value = text }
             .set(P.UIA_FrameworkIdPropertyId, "Win32")
             .set(P.UIA_ProcessIdPropertyId, Process.GetCurrentProcess().Id)
             .set(P.UIA_HasKeyboardFocusPropertyId, true)

@@ -44,7 +44,13 @@ namespace Dictation.ViewModels
 		public async Task<TranscribeEngine> loadLastModel()
 		{
 			try {
-				return await load( lastModelPath );
+				var engine = await load( lastModelPath );
+				// The window closed meanwhile.
+				if( tcsResult.Task.IsCanceled ) {
+					engine.Dispose();
+					throw new TaskCanceledException();
+				}
+				return engine;
 			}
 			catch( Exception x ) {
 				showError( x.Message );

@@ -1,6 +1,7 @@
 // Stand-in for Windows' UI Automation client (the UIAutomationClient COM library), which can't run
 // here. It works over an in-memory tree of stand-in elements: CUIAutomation.focusedElement plays the
-// desktop's keyboard focus, and cached values are read live from the tree.
+// desktop's keyboard focus, and cached values are read live from the tree. An element fetched with a
+// cache request has only the patterns that the request asked for.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -116,12 +117,13 @@ namespace UIAutomationClient
 
 		public IUIAutomationElement GetFocusedElement() => focusedElement;
 
-		public IUIAutomationElement GetFocusedElementBuildCache( IUIAutomationCacheRequest cacheRequest ) => focusedElement;
+		public IUIAutomationElement GetFocusedElementBuildCache( IUIAutomationCacheRequest cacheRequest ) => focusedElement?.cachedWith( cacheRequest );
 
-		sealed class CacheRequest : IUIAutomationCacheRequest
+		internal sealed class CacheRequest : IUIAutomationCacheRequest
 		{
+			public readonly HashSet<int> patterns = new HashSet<int>();
 			public void AddProperty( int propertyId ) { }
-			public void AddPattern( int patternId ) { }
+			public void AddPattern( int patternId ) => patterns.Add( patternId );
 			public TreeScope TreeScope { get; set; }
 		}
 
@@ -175,6 +177,14 @@ namespace UIAutomationClient
 		public readonly List<CUIAutomationElement> children = new List<CUIAutomationElement>();
 		/// <summary>What the Value and LegacyIAccessible patterns read and write.</summary>
 		public string value;
+		/// <summary>The patterns of the last cache request it was fetched with; null gives them all.</summary>
+		HashSet<int> cachedPatterns;
+
+		internal CUIAutomationElement cachedWith( IUIAutomationCacheRequest cacheRequest )
+		{
+			cachedPatterns = ( (CUIAutomation.CacheRequest)cacheRequest ).patterns;
+			return this;
+		}
 
 		public CUIAutomationElement set( int propertyId, object value )
 		{
@@ -200,7 +210,7 @@ namespace UIAutomationClient
 			=> CUIAutomation.findFirst( this, scope, condition );
 
 		public IUIAutomationElement FindFirstBuildCache( TreeScope scope, IUIAutomationCondition condition, IUIAutomationCacheRequest cacheRequest )
-			=> CUIAutomation.findFirst( this, scope, condition );
+			=> CUIAutomation.findFirst( this, scope, condition )?.cachedWith( cacheRequest );
 
 		public object GetCurrentPropertyValue( int propertyId ) => get( propertyId );
 
@@ -211,11 +221,15 @@ namespace UIAutomationClient
 		/// <summary>A pattern is there when its availability property is true.</summary>
 		public object GetCachedPattern( int patternId )
 		{
+			if( cachedPatterns != null && !cachedPatterns.Contains( patternId ) )
+				throw new InvalidOperationException( "The pattern is not in the cache request" );
 			switch( patternId ) {
 				case UIA_PatternIds.UIA_ValuePatternId:
 					return true.Equals( get( UIA_PropertyIds.UIA_IsValuePatternAvailablePropertyId ) ) ? new Pattern( this ) : null;
 				case UIA_PatternIds.UIA_LegacyIAccessiblePatternId:
 					return true.Equals( get( UIA_PropertyIds.UIA_IsLegacyIAccessiblePatternAvailablePropertyId ) ) ? new Pattern( this ) : null;
+				case UIA_PatternIds.UIA_TextEditPatternId:
+					return true.Equals( get( UIA_PropertyIds.UIA_IsTextEditPatternAvailablePropertyId ) ) ? new Pattern( this ) : null;
 				default:
 					return null;
 			}
@@ -223,7 +237,7 @@ namespace UIAutomationClient
 
 		public Array GetRuntimeId() => new[] { 42, id };
 
-		sealed class Pattern : IUIAutomationValuePattern, IUIAutomationLegacyIAccessiblePattern
+		sealed class Pattern : IUIAutomationValuePattern, IUIAutomationLegacyIAccessiblePattern, IUIAutomationTextEditPattern
 		{
 			readonly CUIAutomationElement element;
 			public Pattern( CUIAutomationElement element ) { this.element = element; }

@@ -36,6 +36,7 @@ namespace Dictation
             // GetCachedPattern.
             cacheFocused.AddPattern(UIA_PatternIds.UIA_LegacyIAccessiblePatternId);
             cacheFocused.AddPattern(UIA_PatternIds.UIA_ValuePatternId);
+            cacheFocused.AddPattern(UIA_PatternIds.UIA_TextEditPatternId);
             // Element scope keeps the cached fetch to the focused node alone, without its
             // children.
             cacheFocused.TreeScope = TreeScope.TreeScope_Element; //only the focused element
@@ -97,7 +98,16 @@ namespace Dictation
             if (orig == null || orig.hasKeyboardFocus)
                 return orig;
             //The UIA focused element isn't a keyboard focus. We find the real keyboard focus, with similar properties  (even same RuntimeID)
-            var child = orig.com.FindFirstBuildCache(TreeScope.TreeScope_Subtree, condFocus, cacheFocused);
+            IUIAutomationElement child;
+            try
+            {
+                child = orig.com.FindFirstBuildCache(TreeScope.TreeScope_Subtree, condFocus, cacheFocused);
+            }
+            catch
+            {
+                orig.Dispose();
+                throw;
+            }
             // If no descendant has keyboard focus, the original element is still the best answer
             // and stays undisposed.
             if (child == null)

@@ -37,11 +37,11 @@ namespace Dictation
                     // selection and its undo history.
                     var currentText = pattern.CurrentValue;
                     pattern.SetValue(currentText + newText);
-                    InputUtils.editMoveCursorToEnd(hwndEdit);
                 }
                 else
                 {
-                    // A native edit inserts at the current selection instead.
+                    // A native edit inserts at its end instead, keeping its undo history.
+                    InputUtils.editMoveCursorToEnd(hwndEdit);
                     InputUtils.editReplaceSelection(hwndEdit, newText);
                 }
                 return null;

@@ -39,6 +39,18 @@ namespace Dictation.Tests
         }
 
         [Fact]
+        public void focusedControlHasItsEditAndValuePatterns()
+        {
+            CUIAutomation.focusedElement = edit("Hello");
+            using (var automation = new Automation())
+            using (var element = automation.focused())
+            {
+                Assert.NotNull(element.createEditPattern());
+                Assert.NotNull(element.createValuePattern());
+            }
+        }
+
+        [Fact]
         public void forbiddenDestinationIsRefused()
         {
             var control = edit("Hello");

@@ -140,6 +140,7 @@ namespace Dictation.ViewModels
 		public void Dispose()
 		{
 			disposed = true;
+			session?.Dispose();
 			tcsResult.TrySetCanceled();
 		}
 

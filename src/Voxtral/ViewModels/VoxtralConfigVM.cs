@@ -99,6 +99,7 @@ namespace Voxtral.ViewModels
             }
             catch (Exception x)
             {
+                segments.Remove(captureVm.mutableText);
                 MessageBox.Show(window, x.Message, "Unable to start the capture", MessageBoxButton.OK, MessageBoxImage.Warning);
                 return null;
             }
@@ -160,6 +161,7 @@ namespace Voxtral.ViewModels
         public void Dispose()
         {
             disposed = true;
+            session?.Dispose();
             performanceStats.Dispose();
             // Try variant, because a result or an error may already be set.
             tcsResult.TrySetCanceled();

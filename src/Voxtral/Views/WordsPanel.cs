@@ -60,7 +60,9 @@ namespace Voxtral.Views
 			if ( child != null )
 			{
 				Rect ncrt = deflateRect( rect, Padding );
-				// The negative shift hides the oldest content on the left past the clip.
+				// The child gets its full width, and the negative shift hides the oldest content on
+				// the left past the clip.
+				ncrt.Width += overflow;
 				ncrt = moveRect( ncrt, -overflow );
 
 				child.Arrange( ncrt );

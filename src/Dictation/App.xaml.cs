@@ -12,7 +12,7 @@ namespace Dictation
                 Whisper.Startup.onStartup(e);
                 // Exits with code 1 before base.OnStartup, so a second copy never opens its main
                 // window.
-                bool ok = SingleInstanceCheck.ensureSingleInstance(); if (!ok)
+                if (!SingleInstanceCheck.ensureSingleInstance())
                 {
                     Environment.Exit(1);
                 }

@@ -89,9 +89,9 @@ namespace Dictation
 				}
 			}
 
-			var dashbaord = new ModelConfigView();
-			dashbaord.DataContext = vm;
-			this.contentRoot.Child = dashbaord;
+			var dashboard = new ModelConfigView();
+			dashboard.DataContext = vm;
+			this.contentRoot.Child = dashboard;
 
 			return await vm.task;
 		}

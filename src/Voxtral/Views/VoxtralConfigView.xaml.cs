@@ -29,17 +29,17 @@ namespace Voxtral.Views
 				return;
 			}
 
-			var ls = viewModel.startCapture();
+			var session = viewModel.startCapture();
 
 			// A null session means capture did not start, so there is nothing to await.
-			if ( ls == null )
+			if ( session == null )
 			{
 				return;
 			}
 
 			try
 			{
-				await ls.task;
+				await session.task;
 			}
 			catch ( OperationCanceledException ) {}
 			catch ( Exception exc )

@@ -59,13 +59,13 @@ namespace Voxtral.Views
 
 			if ( child != null )
 			{
-				Rect ncrt = deflateRect( rect, Padding );
+				Rect childRect = deflateRect( rect, Padding );
 				// The child gets its full width, and the negative shift hides the oldest content on
 				// the left past the clip.
-				ncrt.Width += overflow;
-				ncrt = moveRect( ncrt, -overflow );
+				childRect.Width += overflow;
+				childRect = moveRect( childRect, -overflow );
 
-				child.Arrange( ncrt );
+				child.Arrange( childRect );
 			}
 
 			return finalSize;

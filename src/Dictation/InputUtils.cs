@@ -31,6 +31,7 @@ namespace Dictation
         const Int32 OBJID_WINDOW = 0x00000000;
         const Int32 OBJID_CLIENT = unchecked((int)0xFFFFFFFC);
         const Int32 OBJID_NATIVEOM = unchecked((int)0xFFFFFFF0);
+        const Int32 GWL_STYLE = -16;
 
         const Int32 WM_GETTEXTLENGTH = 0x000E;
         const Int32 WM_SETTINGCHANGE = 0x001A;
@@ -82,7 +83,7 @@ namespace Dictation
 
         internal static Boolean isSpecialChar(UInt32 c) => 0xFFF0 <= c && c <= 0xFFFF;
 
-        public static Int32 getStyle(IntPtr hwnd) => GetWindowLongW(hwnd, OBJID_NATIVEOM);
+        public static Int32 getStyle(IntPtr hwnd) => GetWindowLongW(hwnd, GWL_STYLE);
 
         /// <summary>
         /// Each UTF-16 unit becomes its own WM_CHAR, so surrogate pairs arrive as two messages.
@@ -142,7 +143,7 @@ namespace Dictation
                     Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
                 originalState = orig != 0;
                 // SPIF_SENDCHANGE broadcasts the change without saving it to the user profile.
-                if (!SystemParametersInfoW(SPI_SETSCREENREADER, 1, (IntPtr)0, setFlags))
+                if (!SystemParametersInfoW(SPI_SETSCREENREADER, 1, IntPtr.Zero, setFlags))
                     Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
             }
 
@@ -150,7 +151,7 @@ namespace Dictation
             {
                 var reset = originalState ? 1 : 0;
                 // The result is ignored, so a failed restore does not throw from Dispose.
-                SystemParametersInfoW(SPI_SETSCREENREADER, reset, (IntPtr)0, setFlags);
+                SystemParametersInfoW(SPI_SETSCREENREADER, reset, IntPtr.Zero, setFlags);
             }
         }
     }

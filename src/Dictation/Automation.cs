@@ -24,7 +24,7 @@ namespace Dictation
         /// </summary>
         public Automation()
         {
-            uia = (IUIAutomation)new CUIAutomation();
+            uia = new CUIAutomation();
 
             //our general cache request, used to get currently focused element and its general properties
             cacheFocused = uia.CreateCacheRequest();
@@ -167,9 +167,8 @@ namespace Dictation
                 object oProcessId = parent.GetCachedPropertyValue(UIA_PropertyIds.UIA_ProcessIdPropertyId);
                 // A missing or unsupported property comes back as a non-Int32 value, which leads
                 // to a zero handle.
-                if (oProcessId is Int32)
+                if (oProcessId is Int32 parentProcessId)
                 {
-                    var parentProcessId = (Int32)oProcessId;
                     // A matching process ID keeps a window from another process from being taken
                     // as the host.
                     if (parentProcessId == processId)
@@ -272,7 +271,7 @@ namespace Dictation
         {
             var o = com.GetCachedPropertyValue(id);
             // A missing or non-boolean value reads as false.
-            return o is Boolean && (Boolean)o;
+            return o is Boolean value && value;
         }
 
         private String getString(Int32 id)
@@ -286,10 +285,10 @@ namespace Dictation
         /// </summary>
         internal static IntPtr makeHandle(object obj)
         {
-            if (obj is IntPtr)
-                return (IntPtr)obj;
-            if (obj is Int32)
-                return (IntPtr)(Int32)obj;
+            if (obj is IntPtr handle)
+                return handle;
+            if (obj is Int32 value)
+                return (IntPtr)value;
             return IntPtr.Zero;
         }
 
@@ -324,8 +323,8 @@ namespace Dictation
         private Int32? getInt32(Int32 id)
         {
             var o = com.GetCachedPropertyValue(id);
-            if (o is Int32)
-                return (Int32)o;
+            if (o is Int32 value)
+                return value;
             return null;
         }
 

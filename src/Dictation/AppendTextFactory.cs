@@ -115,8 +115,8 @@ namespace Dictation
         {
             //rejects ES_PASSWORD, ES_READONLY and ES_NUMBER, requires ES_MULTILINE
             var style = InputUtils.getStyle(focused.windowHandle);
-            const Int32 NotNone = 0x00000020 | 0x00000800 | 0x00002000;
-            if ((style & NotNone) != 0)
+            const Int32 rejectedStyles = 0x00000020 | 0x00000800 | 0x00002000;
+            if ((style & rejectedStyles) != 0)
                 return false;
             return 4 == (style & 4);
         }

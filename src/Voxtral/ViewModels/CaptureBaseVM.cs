@@ -73,7 +73,7 @@ namespace Voxtral.ViewModels
 		void iCaptureSink.textToken( ReadOnlySpan<byte> utf8, float prob, bool validUTF8 )
 		{
 			pendingWordBytes.AddRange( utf8 );
-			pendingWord = Encoding.UTF8.GetString( ( Net4Compat.span( pendingWordBytes ) ) );
+			pendingWord = Encoding.UTF8.GetString( Net4Compat.span( pendingWordBytes ) );
 			notifyPendingWord();
 		}
 
